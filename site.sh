@@ -55,6 +55,7 @@ http {
     server {
         listen $SITE_ADDR;
         root $WEB;
+        location /Files/ { return 404; }
         location / {
             include /etc/nginx/fastcgi_params;
             fastcgi_param PATH_INFO "";

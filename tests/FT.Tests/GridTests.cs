@@ -94,6 +94,10 @@ namespace FT.Tests
             page.Upload("orders.csv", "MarketSegment,Symbol\nBSE,SBIN\n");
             Assert.Equal("Please select a valid file to upload", page.Text("lblErrMsg"));
             Assert.Equal(new[] { Rows.NSE_RELIANCE }, page.GridRows());
+            string strLog = PageClient.ErrorLogText();
+            page.Upload("orders.csv", PageClient.Csv(Rows.BSE_SBIN + ",EXTRA"));
+            Assert.Equal("Please select a valid file to upload", page.Text("lblErrMsg"));
+            Assert.Contains("btnBlkUpload_Click", PageClient.ErrorLogText().Substring(strLog.Length));
         }
 
         [Fact]

@@ -18,6 +18,9 @@ namespace FT.TradingBL
         private static readonly string[] arrScripColumns = { "Token", "DecimalLocator", "MarketLot", "PriceTick" };
         private static readonly string[] arrOrderTypes = { "RL", "RL-MKT", "SL", "SL-MKT" };
         private static readonly string[] arrValidities = { "DAY", "IOC", "GTD" };
+        private static readonly string[] arrInsertColumns = arrOrderColumns.Concat(new[] { "Token" }).ToArray();
+        private static readonly string strInsertOrderSql = "INSERT INTO Orders (UserCode, Status, " + string.Join(", ", arrInsertColumns)
+            + ") VALUES (@UserCode, 'Placed', @" + string.Join(", @", arrInsertColumns) + ") RETURNING OrderNo";
 
         private readonly Dictionary<string, string> dctTags = new Dictionary<string, string>();
 
@@ -128,13 +131,10 @@ namespace FT.TradingBL
 
         private static string PlaceOrder(NpgsqlConnection conn, DataRow drOrder, User objUser)
         {
-            string[] arrColumns = arrOrderColumns.Concat(new[] { "Token" }).ToArray();
-            string strSql = "INSERT INTO Orders (UserCode, Status, " + string.Join(", ", arrColumns) + ") VALUES (@UserCode, 'Placed', @"
-                + string.Join(", @", arrColumns) + ") RETURNING OrderNo";
-            using (NpgsqlCommand cmd = new NpgsqlCommand(strSql, conn))
+            using (NpgsqlCommand cmd = new NpgsqlCommand(strInsertOrderSql, conn))
             {
                 cmd.Parameters.AddWithValue("UserCode", objUser.UserCode);
-                foreach (string strColumn in arrColumns)
+                foreach (string strColumn in arrInsertColumns)
                     cmd.Parameters.AddWithValue(strColumn, GetValue(drOrder, strColumn));
                 return Convert.ToString(cmd.ExecuteScalar());
             }
