@@ -1,6 +1,9 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
+using System.Runtime.InteropServices;
+using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -14,6 +17,27 @@ namespace FT.Tests
         private static string[] Lines(string strText)
         {
             return strText.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+        }
+
+        [DllImport("libc")]
+        private static extern int readlink(string strPath, byte[] arrTarget, int intSize);
+
+        private static readonly string strUploadFolder = Path.Combine(PageClient.WebRoot, "Files", "Upload");
+
+        /// <summary>The files in the upload folder, and the handles that any process on this machine holds open on them.</summary>
+        private static int UploadFilesAndHandles()
+        {
+            byte[] arrTarget = new byte[4096];
+            int intHandles = Directory.GetDirectories("/proc").SelectMany(strProc =>
+            {
+                try { return Directory.GetFiles(strProc + "/fd"); }
+                catch (Exception) { return new string[0]; }
+            }).Count(strFd =>
+            {
+                int intLength = readlink(strFd, arrTarget, arrTarget.Length);
+                return intLength > 0 && Encoding.UTF8.GetString(arrTarget, 0, intLength).StartsWith(strUploadFolder + "/");
+            });
+            return (Directory.Exists(strUploadFolder) ? Directory.GetFiles(strUploadFolder).Length : 0) + intHandles;
         }
 
         private static string[] UploadCounts(PageClient page)
@@ -91,9 +115,12 @@ namespace FT.Tests
             page.Upload("orders.txt", PageClient.Csv(Rows.BSE_SBIN));
             Assert.Equal("Please select .csv file", page.Text("lblErrMsg"));
             Assert.Equal(new[] { Rows.NSE_RELIANCE }, page.GridRows());
+            int intUploadFilesAndHandles = UploadFilesAndHandles();
             page.Upload("orders.csv", "MarketSegment,Symbol\nBSE,SBIN\n");
             Assert.Equal("Please select a valid file to upload", page.Text("lblErrMsg"));
             Assert.Equal(new[] { Rows.NSE_RELIANCE }, page.GridRows());
+            // the uploaded copy is closed and removed on this path too
+            Assert.Equal(intUploadFilesAndHandles, UploadFilesAndHandles());
             string strLog = PageClient.ErrorLogText();
             page.Upload("orders.csv", PageClient.Csv(Rows.BSE_SBIN + ",EXTRA"));
             Assert.Equal("Please select a valid file to upload", page.Text("lblErrMsg"));

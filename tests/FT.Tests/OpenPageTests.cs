@@ -47,6 +47,10 @@ namespace FT.Tests
             Assert.Equal(Rows.NSE_RELIANCE, arrLines[1]);
             Assert.Contains(",NRML,", arrLines[2]);
             Assert.Contains(",MIS,", arrLines[3]);
+            // another user, none of whose product types the template names, gets the template as it is, not the one above
+            PageClient.WithWebConfig("value=\"TRADER01\"", "value=\"TRADER02\"", () =>
+                PageClient.WithWebConfig("DELIVERY=CNC;INTRADAY=MIS;CARRYFORWARD=NRML", "MTF=MTF", () =>
+                    Assert.Contains(",DELIVERY,", new PageClient().Post("imgbtnDownloadFile.x=3", "imgbtnDownloadFile.y=4"))));
         }
     }
 }

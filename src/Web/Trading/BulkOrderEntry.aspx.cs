@@ -238,6 +238,9 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
         DataTable dt = new DataTable();
         DataTable dtFinalData = new DataTable();
         int intRemRec = 0;
+        string strFilePath = string.Empty;
+        FileStream fs = null;
+        StreamReader sRead = null;
         try
         {
             if (BlkFileUpload.PostedFile.FileName.Trim().Length == 0)
@@ -263,7 +266,6 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
                 lblEntryRem1.Text = Convert.ToString(ConfigManager.CONST_MAX_BULKORDERALLWOEDINGRID - FTReportGridUC1.Rows.Count);
                 return;
             }
-            string strFilePath = string.Empty;
             string folderPath = "..\\Files\\Upload";
             if (!folderPath.EndsWith("\\"))
             {
@@ -278,8 +280,8 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
             BlkFileUpload.SaveAs(strFilePath);
             string strLine = string.Empty;
             string[] strArr = null;
-            FileStream fs = new FileStream(strFilePath, FileMode.Open, FileAccess.Read, FileShare.Read);
-            StreamReader sRead = new StreamReader(fs);
+            fs = new FileStream(strFilePath, FileMode.Open, FileAccess.Read, FileShare.Read);
+            sRead = new StreamReader(fs);
             int intCounter = 0, intLinesCount = 0;
             bool blColumnFlag = true;
             DataTable dtOrders = new DataTable("Details");
@@ -384,10 +386,6 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
                     FTReportGridUC1.DataSource = dtFinalData;
                     FTReportGridUC1.DataBind();
                     lblEntryRem1.Text = Convert.ToString(ConfigManager.CONST_MAX_BULKORDERALLWOEDINGRID - FTReportGridUC1.Rows.Count);
-                    sRead.Close();
-                    sRead.Dispose();
-                    fs.Close();
-                    fs.Dispose();
                     lblErrMsg.Text = string.Empty;
                 }
                 else
@@ -414,6 +412,27 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
                 lnkShowErrorLog.Enabled = false;
             }
 
+            divLoadRecord.Style.Add("display", "");
+            divOrderSend.Style.Add("display", "none");
+            spLoader1.Attributes.Add("class", "noDisplay");
+        }
+        catch (Exception ex)
+        {
+            lblErrMsg.Text = "Please select a valid file to upload";
+            FT.GenericBL.ErrorLog.WriteLog("BulkOrderEntry.aspx", "btnBlkUpload_Click", GenericConfigManager.EXCEPTION_STACKTRACE_STATUS, ex);
+        }
+        finally
+        {
+            if (sRead != null)
+            {
+                sRead.Close();
+                sRead.Dispose();
+            }
+            if (fs != null)
+            {
+                fs.Close();
+                fs.Dispose();
+            }
             if (File.Exists(strFilePath))
             {
                 try
@@ -424,14 +443,6 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
                 {
                 }
             }
-            divLoadRecord.Style.Add("display", "");
-            divOrderSend.Style.Add("display", "none");
-            spLoader1.Attributes.Add("class", "noDisplay");
-        }
-        catch (Exception ex)
-        {
-            lblErrMsg.Text = "Please select a valid file to upload";
-            FT.GenericBL.ErrorLog.WriteLog("BulkOrderEntry.aspx", "btnBlkUpload_Click", GenericConfigManager.EXCEPTION_STACKTRACE_STATUS, ex);
         }
     }
 
@@ -941,7 +952,7 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
     {
         try
         {
-            string strPath = Server.MapPath("~/Files/NetNet/Download");
+            string strPath = Server.MapPath("~/Files/NetNet/Download/" + SessionManager.GetLoggedinUser.UserCode);
             string strFile = "BulkOrderUpload.csv";
             WriteToExcelandDownload(strPath, strFile);
         }
@@ -1548,8 +1559,6 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
 
         DataTable dtTable = SessionManager.GetLoggedinUser.ProductTypeNameMaping;
 
-        bool blStatus = false;
-
         string csvFile = File.ReadAllText(strFolderPath + "\\" + strOrginalFIleName);
 
         for (int iCount = 0; iCount < dtTable.Rows.Count; iCount++)
@@ -1558,17 +1567,15 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
 
             if (csvFile.Contains("," + strMappedProdType + ","))
             {
-                blStatus = true;
-
                 // change all occurences in the CSV content.
                 string strNormalProdType = dtTable.Rows[iCount][1] as string;
                 csvFile = csvFile.Replace(strMappedProdType, strNormalProdType);
             }
         }
 
-        if (blStatus)
-        {
-            File.WriteAllText(strFolderPath + "\\" + strFileName, csvFile);
-        }
+        // each user downloads a template of its own, in a folder named by its user code
+        string strUserFolderPath = strFolderPath + "\\" + SessionManager.GetLoggedinUser.UserCode;
+        Directory.CreateDirectory(strUserFolderPath);
+        File.WriteAllText(strUserFolderPath + "\\" + strFileName, csvFile);
     }
 }
