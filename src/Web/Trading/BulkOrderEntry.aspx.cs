@@ -506,7 +506,7 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
                 {
                     Directory.CreateDirectory(ConfigManager.CSV_FOLDER_PATH);
                 }
-                System.IO.StreamWriter objstreamwriter = System.IO.File.CreateText(ConfigManager.CSV_FOLDER_PATH + "\\" + strFlName);
+                System.IO.StreamWriter objstreamwriter = System.IO.File.CreateText(ConfigManager.CSV_FOLDER_PATH + "\\" + SessionManager.GetLoggedinUser.UserCode + "_" + strFlName);
                 string[] strArr;
                 DataColumnCollection dc = dt.Columns;
 
@@ -542,7 +542,7 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
                                      "attachment; filename=" + strFlName);
                 // set the HTTP content type to Excel
                 Response.ContentType = "application/excel";
-                StreamReader sr = new StreamReader(ConfigManager.CSV_FOLDER_PATH + "\\" + strFlName);
+                StreamReader sr = new StreamReader(ConfigManager.CSV_FOLDER_PATH + "\\" + SessionManager.GetLoggedinUser.UserCode + "_" + strFlName);
                 Response.Write(sr.ReadToEnd());
                 sr.Close();
                 Response.Flush();
@@ -577,7 +577,7 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
     {
         try
         {
-            string strFilePath = ConfigManager.CSV_FOLDER_PATH + "\\" + strFileName + ".csv";
+            string strFilePath = ConfigManager.CSV_FOLDER_PATH + "\\" + SessionManager.GetLoggedinUser.UserCode + "_" + strFileName + ".csv";
 
             if (!Directory.Exists(ConfigManager.CSV_FOLDER_PATH))
             {
@@ -1373,7 +1373,7 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
                 {
                     Directory.CreateDirectory(ConfigManager.CSV_FOLDER_PATH);
                 }
-                System.IO.StreamWriter objstreamwriter = System.IO.File.CreateText(ConfigManager.CSV_FOLDER_PATH + "\\" + strFlName);
+                System.IO.StreamWriter objstreamwriter = System.IO.File.CreateText(ConfigManager.CSV_FOLDER_PATH + "\\" + SessionManager.GetLoggedinUser.UserCode + "_" + strFlName);
                 string[] strArr;
 
                 DataColumnCollection dc = dt.Columns;
@@ -1408,7 +1408,7 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
                                      "attachment; filename=" + strFlName);
                 // set the HTTP content type to Excel
                 Response.ContentType = "application/excel";
-                StreamReader sr = new StreamReader(ConfigManager.CSV_FOLDER_PATH + "\\" + strFlName);
+                StreamReader sr = new StreamReader(ConfigManager.CSV_FOLDER_PATH + "\\" + SessionManager.GetLoggedinUser.UserCode + "_" + strFlName);
                 Response.Write(sr.ReadToEnd());
                 sr.Close();
                 Response.Flush();
