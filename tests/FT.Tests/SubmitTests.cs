@@ -58,6 +58,7 @@ namespace FT.Tests
             page.Post("btnSubmitAll=Submit all");
             Assert.Equal(new[] { "3", "3", "0" }, SendCounts(page));
             Assert.Empty(page.GridRows());
+            Assert.Equal("25", page.Text("lblEntryRem1"));
             Assert.Equal("TRADER01 RELIANCE,TRADER01 NIFTY,TRADER01 SBIN", PlacedSince(lngLast));
         }
 

@@ -1307,6 +1307,7 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
             this.ViewState["BlkData"] = DTSchema();
             FTReportGridUC1.DataSource = DTSchema();
             FTReportGridUC1.DataBind();
+            lblEntryRem1.Text = Convert.ToString(ConfigManager.CONST_MAX_BULKORDERALLWOEDINGRID - FTReportGridUC1.Rows.Count);
             if (FTReportGridUC1.Rows.Count > 0)
                 divSubmitBtn.Style.Add("display", "");
             else
