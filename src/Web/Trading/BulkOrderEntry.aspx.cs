@@ -1,4 +1,4 @@
-  using System;
+using System;
 using System.Data;
 using System.Collections;
 using System.Web;
@@ -131,9 +131,6 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
     {
         try
         {
-            FT.TradingBL.BulkOrderEntry objBlkOE = new FT.TradingBL.BulkOrderEntry();
-            objBlkOE.SetOrderParameters(hidBlkOEData.Value);
-
             FTReportGridUC1.DataSource = BindBulkEntryGrid();
             FTReportGridUC1.DataBind();
             lblEntryRem1.Text = Convert.ToString(ConfigManager.CONST_MAX_BULKORDERALLWOEDINGRID - FTReportGridUC1.Rows.Count);
@@ -235,7 +232,6 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
 
     protected void btnBlkUpload_Click(object sender, EventArgs e)
     {
-        DataTable dt = new DataTable();
         DataTable dtFinalData = new DataTable();
         int intRemRec = 0;
         string strFilePath = string.Empty;
@@ -247,7 +243,7 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
             {
                 lblErrMsg.Text = "Please select a file to upload";
                 BlkFileUpload.Focus();
-                FTReportGridUC1.DataSource = (DataTable)this.ViewState["BlkData"];
+                FTReportGridUC1.DataSource = this.ViewState["BlkData"];
                 FTReportGridUC1.DataBind();
                 lblGrid.Text = string.Empty;
                 spLoader1.Attributes.Add("class", "noDisplay");
@@ -259,7 +255,7 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
             {
                 lblErrMsg.Text = "Please select .csv file";
                 BlkFileUpload.Focus();
-                FTReportGridUC1.DataSource = (DataTable)this.ViewState["BlkData"];
+                FTReportGridUC1.DataSource = this.ViewState["BlkData"];
                 FTReportGridUC1.DataBind();
                 lblGrid.Text = string.Empty;
                 spLoader1.Attributes.Add("class", "noDisplay");
@@ -282,7 +278,6 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
             string[] strArr = null;
             fs = new FileStream(strFilePath, FileMode.Open, FileAccess.Read, FileShare.Read);
             sRead = new StreamReader(fs);
-            int intCounter = 0, intLinesCount = 0;
             bool blColumnFlag = true;
             DataTable dtOrders = new DataTable("Details");
             dtFinalData = ReturnSuccessDTSchema();
@@ -306,7 +301,7 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
                             {
                                 lblErrMsg.Text = "Please select a valid file to upload";
                                 BlkFileUpload.Focus();
-                                FTReportGridUC1.DataSource = (DataTable)this.ViewState["BlkData"];
+                                FTReportGridUC1.DataSource = this.ViewState["BlkData"];
                                 FTReportGridUC1.DataBind();
                                 return;
                             }
@@ -324,7 +319,6 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
                             }
                             dtOrders.Rows.Add(dr);
                         }
-                        intLinesCount = intLinesCount + 1;
                     }
                 }
 
@@ -508,7 +502,6 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
                 }
                 System.IO.StreamWriter objstreamwriter = System.IO.File.CreateText(ConfigManager.CSV_FOLDER_PATH + "\\" + SessionManager.GetLoggedinUser.UserCode + "_" + strFlName);
                 string[] strArr;
-                DataColumnCollection dc = dt.Columns;
 
                 strArr = new string[dt.Columns.Count];
                 for (int i = 0; i < dt.Columns.Count; i++)
@@ -646,8 +639,6 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
             string[] strArr = null;
             for (int i = 0; i < dt.Rows.Count; i++)
             {
-                int intCols = dc.Count;
-
                 if (i == 0)
                 {
                     for (int j = 0; j < dc.Count; j++)
@@ -709,7 +700,6 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
     {
         try
         {
-            string strOnclickQStr = string.Empty;
             string strOrdAddModGridOnclick = string.Empty;
 
             if (e.Row.RowType == DataControlRowType.Header)
@@ -944,7 +934,7 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
     protected void FTReportGridUC1_PageIndexChanging(object sender, GridViewPageEventArgs e)
     {
         FTReportGridUC1.PageIndex = e.NewPageIndex;
-        FTReportGridUC1.DataSource = (System.Data.DataTable)this.ViewState["BlkData"];
+        FTReportGridUC1.DataSource = this.ViewState["BlkData"];
         FTReportGridUC1.DataBind();
     }
 
@@ -1052,10 +1042,8 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
     {
         try
         {
-            DataTable dtSubOrd = new DataTable();
-            dtSubOrd = DTSchema();
-            DataTable dtModOrd = new DataTable();
-            dtModOrd = DTSchema();
+            DataTable dtSubOrd = DTSchema();
+            DataTable dtModOrd = DTSchema();
 
             Hashtable htMktStatus = null;
             string[] arrMktStatus = null;
@@ -1125,8 +1113,6 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
                     string Exchange = ((DataTable)this.ViewState["BlkData"]).Rows[i]["MarketSegment"].ToString();
                     string InstrumentName = ((DataTable)this.ViewState["BlkData"]).Rows[i]["InstrumentName"].ToString();
                     string MarketSegmentID = CommonMethods.GetMarketSegmentID(Exchange, InstrumentName);
-
-                    string Symbol = ((DataTable)this.ViewState["BlkData"]).Rows[i]["Symbol"].ToString();
 
                     blnMarketChecked = IsMarketSegmentChecked(Exchange, InstrumentName, MarketSegmentID);
                     string strMarketSegmentName = "";
@@ -1377,7 +1363,6 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
                 System.IO.StreamWriter objstreamwriter = System.IO.File.CreateText(ConfigManager.CSV_FOLDER_PATH + "\\" + SessionManager.GetLoggedinUser.UserCode + "_" + strFlName);
                 string[] strArr;
 
-                DataColumnCollection dc = dt.Columns;
                 strArr = new string[dt.Columns.Count];
                 for (int i = 0; i < dt.Columns.Count; i++)
                 {
@@ -1427,10 +1412,8 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
     {
         try
         {
-            DataTable dtSubOrd = new DataTable();
-            dtSubOrd = DTSchema();
-            DataTable dtDelOrd = new DataTable();
-            dtDelOrd = DTSchema();
+            DataTable dtSubOrd = DTSchema();
+            DataTable dtDelOrd = DTSchema();
 
             for (int i = 0; i < FTReportGridUC1.Rows.Count; i++)
             {
