@@ -144,7 +144,7 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
     }
     public DataTable BindBulkEntryGrid() //this is calling in btnhidAdd_Click
     {
-        DataTable dsReturn = new DataTable();
+        DataTable dtReturn = new DataTable();
         try
         {
 
@@ -152,34 +152,34 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
 
             objBlkOE.SetOrderParameters(hidBlkOEData.Value);
 
-            dsReturn = ReturnSuccessDTSchema();
+            dtReturn = ReturnSuccessDTSchema();
 
-            if (dsReturn.Rows.Count < ConfigManager.CONST_MAX_BULKORDERALLWOEDINGRID)
+            if (dtReturn.Rows.Count < ConfigManager.CONST_MAX_BULKORDERALLWOEDINGRID)
             {
-                DataRow drBlkOE = dsReturn.NewRow();
+                DataRow drBlkOE = dtReturn.NewRow();
                 AddDataRow(ref drBlkOE, objBlkOE);
 
                 if (objBlkOE.GatewayOrderNo.Length == 0)
                 {
-                    dsReturn.Rows.Add(drBlkOE);
+                    dtReturn.Rows.Add(drBlkOE);
                 }
                 else
                 {
-                    dsReturn.Rows.RemoveAt(Convert.ToInt32(objBlkOE.GatewayOrderNo));
-                    dsReturn.Rows.InsertAt(drBlkOE, Convert.ToInt32(objBlkOE.GatewayOrderNo));
+                    dtReturn.Rows.RemoveAt(Convert.ToInt32(objBlkOE.GatewayOrderNo));
+                    dtReturn.Rows.InsertAt(drBlkOE, Convert.ToInt32(objBlkOE.GatewayOrderNo));
                 }
-                this.ViewState["BlkData"] = dsReturn;
+                this.ViewState["BlkData"] = dtReturn;
             }
             else
             {
                 if (objBlkOE.GatewayOrderNo.Length != 0)
                 {
-                    DataRow drBlkOE = dsReturn.NewRow();
+                    DataRow drBlkOE = dtReturn.NewRow();
                     AddDataRow(ref drBlkOE, objBlkOE);
 
-                    dsReturn.Rows.RemoveAt(Convert.ToInt32(objBlkOE.GatewayOrderNo));
-                    dsReturn.Rows.InsertAt(drBlkOE, Convert.ToInt32(objBlkOE.GatewayOrderNo));
-                    this.ViewState["BlkData"] = dsReturn;
+                    dtReturn.Rows.RemoveAt(Convert.ToInt32(objBlkOE.GatewayOrderNo));
+                    dtReturn.Rows.InsertAt(drBlkOE, Convert.ToInt32(objBlkOE.GatewayOrderNo));
+                    this.ViewState["BlkData"] = dtReturn;
                 }
                 else
                 {
@@ -187,7 +187,7 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
                 }
             }
 
-            if (dsReturn.Rows.Count > 0)
+            if (dtReturn.Rows.Count > 0)
             {
                 lblGrid.Text = string.Empty;
             }
@@ -196,7 +196,7 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
         {
             FT.GenericBL.ErrorLog.WriteLog("BulkOrderEntry.aspx", "BindOrderToBulkEntryGrid", GenericConfigManager.EXCEPTION_STACKTRACE_STATUS, ex);
         }
-        return dsReturn;
+        return dtReturn;
     }
     public void AddDataRow(ref DataRow drBlkOE, FT.TradingBL.BulkOrderEntry objBlkOE)
     {
@@ -557,7 +557,7 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
                 CultureInfo culture = new CultureInfo("en-GB");
                 string strFileName = DateTime.Now.ToString("ddMMMyyyy_hhmmss", culture);
                 DataTable dt = (DataTable)this.ViewState["BlkData"];
-                ExporToCSV(dt, "BulkOrder_" + strFileName, true);
+                ExportToCSV(dt, "BulkOrder_" + strFileName, true);
             }
         }
         catch (Exception ex)
@@ -566,7 +566,7 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
         }
     }
 
-    private void ExporToCSV(DataTable dt, string strFileName, Boolean WriteHeader)
+    private void ExportToCSV(DataTable dt, string strFileName, Boolean WriteHeader)
     {
         try
         {
@@ -615,23 +615,23 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
             // Output the CSV file 
             StreamWriter sw = File.CreateText(strFilePath);
 
-            Dictionary<string, string> dctHideColNames = new Dictionary<string, string>();
-            dctHideColNames.Add("MarketSegment", "MarketSegment");
-            dctHideColNames.Add("InstrumentName", "InstrumentName");
-            dctHideColNames.Add("Symbol", "Symbol");
-            dctHideColNames.Add("Series", "Series");
-            dctHideColNames.Add("ExpiryDate", "ExpiryDate");
-            dctHideColNames.Add("StrikePrice", "StrikePrice");
-            dctHideColNames.Add("OptionType", "OptionType");
-            dctHideColNames.Add("ProductType", "ProductType");
-            dctHideColNames.Add("BuySell", "BuySell");
-            dctHideColNames.Add("OrderType", "OrderType");
-            dctHideColNames.Add("TotalQuantity", "TotalQuantity");
-            dctHideColNames.Add("Price", "Price");
-            dctHideColNames.Add("DisclosedQuantity", "DisclosedQuantity");
-            dctHideColNames.Add("TriggerPrice", "TriggerPrice");
-            dctHideColNames.Add("Validity", "Validity");
-            dctHideColNames.Add("Days", "Days");
+            Dictionary<string, string> dctCsvColNames = new Dictionary<string, string>();
+            dctCsvColNames.Add("MarketSegment", "MarketSegment");
+            dctCsvColNames.Add("InstrumentName", "InstrumentName");
+            dctCsvColNames.Add("Symbol", "Symbol");
+            dctCsvColNames.Add("Series", "Series");
+            dctCsvColNames.Add("ExpiryDate", "ExpiryDate");
+            dctCsvColNames.Add("StrikePrice", "StrikePrice");
+            dctCsvColNames.Add("OptionType", "OptionType");
+            dctCsvColNames.Add("ProductType", "ProductType");
+            dctCsvColNames.Add("BuySell", "BuySell");
+            dctCsvColNames.Add("OrderType", "OrderType");
+            dctCsvColNames.Add("TotalQuantity", "TotalQuantity");
+            dctCsvColNames.Add("Price", "Price");
+            dctCsvColNames.Add("DisclosedQuantity", "DisclosedQuantity");
+            dctCsvColNames.Add("TriggerPrice", "TriggerPrice");
+            dctCsvColNames.Add("Validity", "Validity");
+            dctCsvColNames.Add("Days", "Days");
 
             DataColumnCollection dc = dt.Columns;
             string stCol = string.Empty;
@@ -644,7 +644,7 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
                     for (int j = 0; j < dc.Count; j++)
                     {
                         stCol = dc[j].ColumnName;
-                        if (dctHideColNames.ContainsKey(stCol))
+                        if (dctCsvColNames.ContainsKey(stCol))
                         {
                             strRow = strRow + GetWriteableValue(stCol) + ",";
                         }
@@ -660,7 +660,7 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
                 for (int j = 0; j < dc.Count; j++)
                 {
                     stCol = dc[j].ColumnName;
-                    if (dctHideColNames.ContainsKey(stCol))
+                    if (dctCsvColNames.ContainsKey(stCol))
                     {
                         strRow = strRow + GetWriteableValue(dt.Rows[i][j]) + ",";
                     }
@@ -1100,7 +1100,7 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
             }
 
             bool blnMarketChecked = false;
-            ArrayList arrMarketSegmentId = new ArrayList();
+            ArrayList arrMarketSegmentNames = new ArrayList();
 
             for (int i = 0; i < FTReportGridUC1.Rows.Count; i++)
             {
@@ -1119,8 +1119,8 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
                     if (!blnMarketChecked)
                     {
                         strMarketSegmentName = GetMarketSegmentName(MarketSegmentID);
-                        if (!arrMarketSegmentId.Contains(strMarketSegmentName))
-                            arrMarketSegmentId.Add(strMarketSegmentName);
+                        if (!arrMarketSegmentNames.Contains(strMarketSegmentName))
+                            arrMarketSegmentNames.Add(strMarketSegmentName);
                     }
                 }
 
@@ -1174,13 +1174,13 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
                 }
             }
 
-            if (arrMarketSegmentId.Count > 0)
+            if (arrMarketSegmentNames.Count > 0)
             {
                 if (lblMarketSegmentIdErrorMsg.Text == "")
                     lblMarketSegmentIdErrorMsg.Text = "Please select following Market Segements: ";
-                for (int iCount = 0; iCount < arrMarketSegmentId.Count; iCount++)
+                for (int iCount = 0; iCount < arrMarketSegmentNames.Count; iCount++)
                 {
-                    lblMarketSegmentIdErrorMsg.Text += arrMarketSegmentId[iCount].ToString() + ", ";
+                    lblMarketSegmentIdErrorMsg.Text += arrMarketSegmentNames[iCount].ToString() + ", ";
                 }
                 lblMarketSegmentIdErrorMsg.Text = lblMarketSegmentIdErrorMsg.Text.Trim().Trim(',').Trim();
             }
@@ -1512,17 +1512,17 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
     {
         try
         {
-            bool blnited = false;
+            bool blnAnySelected = false;
             foreach (ListItem chklstItem in chklstMarketSegmentId.Items)
             {
                 if (chklstItem.Selected)
                 {
-                    blnited = true;
+                    blnAnySelected = true;
                     if (chklstItem.Value.Trim().ToUpper() == MarketSegmentID.Trim().ToUpper())
                         return true;
                 }
             }
-            if (!blnited)
+            if (!blnAnySelected)
             {
                 return true;
             }
@@ -1538,12 +1538,12 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
     private void UpdateBulkUploadcsvFile()
     {
         string strFolderPath = Server.MapPath("~/Files/NetNet/Download");
-        string strOrginalFIleName = "BulkOrderUpload_original.csv";
+        string strOriginalFileName = "BulkOrderUpload_original.csv";
         string strFileName = "BulkOrderUpload.csv";
 
         DataTable dtTable = SessionManager.GetLoggedinUser.ProductTypeNameMaping;
 
-        string csvFile = File.ReadAllText(strFolderPath + "\\" + strOrginalFIleName);
+        string csvFile = File.ReadAllText(strFolderPath + "\\" + strOriginalFileName);
 
         for (int iCount = 0; iCount < dtTable.Rows.Count; iCount++)
         {
