@@ -16,10 +16,6 @@ using Xunit;
 
 namespace FT.Tests
 {
-    /// <summary>
-    /// One browser session on the Bulk Order Entry page: a GET, then form posts that carry the page's hidden fields
-    /// (__VIEWSTATE, __EVENTVALIDATION, ...) and its ticked checkboxes outside the grid, and always a file part as a browser sends it.
-    /// </summary>
     /// <summary>Orders as CSV rows, as the grid shows them too.</summary>
     public static class Rows
     {
@@ -29,6 +25,10 @@ namespace FT.Tests
         public const string BSE_SENSEX = "BSE,FUTIDX,SENSEX,XX,31DEC2026,,,NRML,BUY,RL-MKT,20,,,,DAY,";
     }
 
+    /// <summary>
+    /// One browser session on the Bulk Order Entry page: a GET, then form posts that carry the page's hidden fields
+    /// (__VIEWSTATE, __EVENTVALIDATION, ...) and its ticked checkboxes outside the grid, and always a file part as a browser sends it.
+    /// </summary>
     public class PageClient
     {
         public const string HEADER = "MarketSegment,InstrumentName,Symbol,Series,ExpiryDate,StrikePrice,OptionType,ProductType,BuySell,OrderType,TotalQuantity,Price,DisclosedQuantity,TriggerPrice,Validity,Days";
