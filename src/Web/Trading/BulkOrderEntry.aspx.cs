@@ -491,6 +491,7 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
             CultureInfo culture = new CultureInfo("en-GB");
             string strFileName = DateTime.Now.ToString("ddMMMyyyy", culture);
             string strFlName = "UploadErrors" + strFileName + ".csv";
+            string strFilePath = ConfigManager.CSV_FOLDER_PATH + "\\" + SessionManager.GetLoggedinUser.UserCode + "_" + strFlName;
 
             if (this.ViewState["ErrorReport"] != null)
             {
@@ -500,7 +501,7 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
                 {
                     Directory.CreateDirectory(ConfigManager.CSV_FOLDER_PATH);
                 }
-                System.IO.StreamWriter objstreamwriter = System.IO.File.CreateText(ConfigManager.CSV_FOLDER_PATH + "\\" + SessionManager.GetLoggedinUser.UserCode + "_" + strFlName);
+                System.IO.StreamWriter objstreamwriter = System.IO.File.CreateText(strFilePath);
                 string[] strArr;
 
                 strArr = new string[dt.Columns.Count];
@@ -535,7 +536,7 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
                                      "attachment; filename=" + strFlName);
                 // set the HTTP content type to Excel
                 Response.ContentType = "application/excel";
-                StreamReader sr = new StreamReader(ConfigManager.CSV_FOLDER_PATH + "\\" + SessionManager.GetLoggedinUser.UserCode + "_" + strFlName);
+                StreamReader sr = new StreamReader(strFilePath);
                 Response.Write(sr.ReadToEnd());
                 sr.Close();
                 Response.Flush();
@@ -1351,6 +1352,7 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
             CultureInfo culture = new CultureInfo("en-GB");
             string strFileName = DateTime.Now.ToString("ddMMMyyyy", culture);
             string strFlName = "OrderSubmittedErrors" + strFileName + ".csv";
+            string strFilePath = ConfigManager.CSV_FOLDER_PATH + "\\" + SessionManager.GetLoggedinUser.UserCode + "_" + strFlName;
 
             if (this.ViewState["ErrorReport"] != null)
             {
@@ -1360,7 +1362,7 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
                 {
                     Directory.CreateDirectory(ConfigManager.CSV_FOLDER_PATH);
                 }
-                System.IO.StreamWriter objstreamwriter = System.IO.File.CreateText(ConfigManager.CSV_FOLDER_PATH + "\\" + SessionManager.GetLoggedinUser.UserCode + "_" + strFlName);
+                System.IO.StreamWriter objstreamwriter = System.IO.File.CreateText(strFilePath);
                 string[] strArr;
 
                 strArr = new string[dt.Columns.Count];
@@ -1394,7 +1396,7 @@ public partial class Trading_BulkOrderEntry : FT.BasePage
                                      "attachment; filename=" + strFlName);
                 // set the HTTP content type to Excel
                 Response.ContentType = "application/excel";
-                StreamReader sr = new StreamReader(ConfigManager.CSV_FOLDER_PATH + "\\" + SessionManager.GetLoggedinUser.UserCode + "_" + strFlName);
+                StreamReader sr = new StreamReader(strFilePath);
                 Response.Write(sr.ReadToEnd());
                 sr.Close();
                 Response.Flush();
